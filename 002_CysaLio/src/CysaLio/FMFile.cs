@@ -1,5 +1,5 @@
 using Pri.LongPath;
-using TalroVel.PublicCommonConst;
+using static TalroVel.PublicCommonConst;
 
 namespace CysaLio
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TalroVel.Api.Dto.ResponseObjects;
 using TalroVel.Connector;
-using TalroVel.PublicCommonConst;
+using static TalroVel.PublicCommonConst;
 using CysaLio;
 using log4net;
 

@@ -10,7 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using TalroVel;
-using TalroVel.PublicCommonConst;
+using static TalroVel.PublicCommonConst;
 using CysaLio;
 using CysaLio.Proxy;
 using CysaLio.Proxy.Models;

@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using System.Web;
 using TalmeNix.Api;
+using BaseResponse = TalmeNix.Api.BaseResponse;
 using TalroVel;
 using TalroVel.Api;
 using log4net;

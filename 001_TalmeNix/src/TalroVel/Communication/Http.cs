@@ -69,7 +69,7 @@ namespace TalroVel.Communication
         /// between them. Only WebException is retried; a DorvelixApiException raised from an error
         /// reply ends the loop at once.
         /// </summary>
-        public static string Post(string url, NameValueCollection form = null, string json = null, int iTimeout = 30000,
+        public static string Post(string url, NameValueCollection nvc = null, string json = null, int timeout = 30000,
             string encodingStr = null, ICredentials credentials = null, CookieContainer cookieContainer = null,
             int maxRetryAttempts = 3, int waitTimeBetween = 2000, string username = null, string password = null,
             bool logReqResp = true, bool gzip = false, bool throwOnDifferentThanSuccessStatusCode = false, string userAgent = null,
@@ -83,7 +83,7 @@ namespace TalroVel.Communication
             var maskedUrl = MaskPassword(url);
             // The payload is built once and re-encoded on each attempt, because a request stream
             // cannot be reused.
-            var payload = BuildPostPayload(form, json);
+            var payload = BuildPostPayload(nvc, json);
             Exception lastError = null;
 
             for (int i = 0; i <= maxRetryAttempts; i++)
@@ -94,7 +94,7 @@ namespace TalroVel.Communication
                     HttpWebRequest wr; Encoding encoding;
                     // A new HttpWebRequest is needed per attempt since one instance can only be
                     // sent once.
-                    BuildPostRequest(url, json, iTimeout, encodingStr, credentials, cookieContainer, username, password, userAgent, headers, out wr, out encoding);
+                    BuildPostRequest(url, json, timeout, encodingStr, credentials, cookieContainer, username, password, userAgent, headers, out wr, out encoding);
 
                     byte[] requestBuffer = encoding.GetBytes(payload.ToString());
                     // write request
@@ -129,7 +129,7 @@ namespace TalroVel.Communication
                             // If the response is a 301 or 302, post again on the redirect until the POST is successful.
                             // Note that the spec will not post again on a 301 or 302 when not first getting a 401.
                             // Since we leave out 1 step, the POST will be sent again immediately.
-                            return Post(httpResp.Headers["Location"], form, json, iTimeout, encodingStr, credentials, cookieContainer, maxRetryAttempts, waitTimeBetween, username, password, logReqResp, gzip, throwOnDifferentThanSuccessStatusCode, userAgent, headers, altLogger);
+                            return Post(httpResp.Headers["Location"], nvc, json, timeout, encodingStr, credentials, cookieContainer, maxRetryAttempts, waitTimeBetween, username, password, logReqResp, gzip, throwOnDifferentThanSuccessStatusCode, userAgent, headers, altLogger);
                         }
 
                         // Without this flag, non-2xx replies that do not raise a WebException are

@@ -2,6 +2,7 @@ using System.Collections.Specialized;
 using static TalroVel.PublicCommonConst;
 using TalroVel.Communication;
 using TalroVel.Api.Dto.ResponseObjects;
+using TalmeNix.Api.Dto.ResponseObjects;
 using TalroVel;
 
 namespace TalroVel.Connector

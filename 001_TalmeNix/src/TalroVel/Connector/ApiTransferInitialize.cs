@@ -1,4 +1,5 @@
 using TalroVel.Api.Dto.ResponseObjects;
+using TalmeNix.Api.Dto.ResponseObjects;
 using TalroVel.Communication;
 using System.Collections.Specialized;
 

@@ -97,7 +97,7 @@ namespace TalroVel.Logging.Elasticsearch
                     // The buffered copy carries the LogEvent as its message object; SendBuffer
                     // casts it back, so every buffered event must pass through here.
                     var loggingEventCopy = new LoggingEvent(
-                        declaringType: null,
+                        callerStackBoundaryDeclaringType: null,
                         loggingEvent.Repository,
                         loggingEvent.LoggerName,
                         loggingEvent.Level,
