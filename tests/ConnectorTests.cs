@@ -109,7 +109,7 @@ namespace Tests
             Assert.Equal(new[] { "New" }, Talme.ApiTransferSentGet.Invoke(ola, env: Local).transfers.Select(t => t.subject));
             Assert.Equal(new[] { "Old", "New" }, Talme.ApiTransferSentGet.Invoke(ola, getExpired: true, env: Local).transfers.Select(t => t.subject));
             Assert.Contains("New", Talme.ApiTransferSentGet.Invoke(anna, getForAllUsers: true, env: Local).transfers.Select(t => t.subject));
-            Assert.Empty(Talme.ApiTransferSentGet.Invoke(anna, getExpired: true, env: Local).transfers.Where(t => t.from == Ola));
+            Assert.DoesNotContain(Talme.ApiTransferSentGet.Invoke(anna, getExpired: true, env: Local).transfers, t => t.from == Ola);
 
             Assert.Equal(new[] { "Old", "New" }, Talme.ApiTransferReceivedGet.Invoke(anna, from: before, env: Local).transfers.Select(t => t.subject));
             Assert.Empty(Talme.ApiTransferReceivedGet.Invoke(anna, from: DateTime.Now.AddMinutes(1), env: Local).transfers);

@@ -1,7 +1,10 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Web;
+using System.Web.Hosting;
 
 namespace Tests
 {
@@ -58,6 +61,50 @@ namespace Tests
         public void Dispose()
         {
             _listener.Close();
+        }
+    }
+
+    /// <summary>
+    /// A web request as the ASP.NET host hands it in, made the current one. Mono's System.Web reads
+    /// cookies and forms only inside an application, so the application's virtual path is set too.
+    /// </summary>
+    public class TestWorkerRequest : SimpleWorkerRequest
+    {
+        private readonly string _host, _cookie;
+        private readonly string[][] _headers;
+
+        private TestWorkerRequest(string host, string query, string cookie, string[][] headers)
+            : base("/", Path.GetTempPath(), "page", query, new StringWriter())
+        {
+            _host = host;
+            _cookie = cookie;
+            _headers = headers;
+        }
+
+        public static void Enter(string host, string query, string cookie = null, params string[][] headers)
+        {
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            HttpContext.Current = new HttpContext(new TestWorkerRequest(host, query, cookie, headers));
+        }
+
+        public override string GetServerName()
+        {
+            return _host;
+        }
+
+        public override string GetKnownRequestHeader(int index)
+        {
+            return index == HeaderCookie ? _cookie : base.GetKnownRequestHeader(index);
+        }
+
+        public override string[][] GetUnknownRequestHeaders()
+        {
+            return _headers;
+        }
+
+        public override string MapPath(string virtualPath)
+        {
+            return Path.Combine(Path.GetTempPath(), virtualPath.TrimStart('/'));
         }
     }
 }

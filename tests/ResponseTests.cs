@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Web;
+using BaseResponse = TalmeNix.Api.BaseResponse;
+using TalroVel.Api;
 using Xunit;
 using TalmeExtensions = TalmeNix.Api.Dto.DtoExtensions;
 using TalroExtensions = TalroVel.Api.Dto.DtoExtensions;
@@ -9,8 +12,39 @@ namespace Tests
     /// <summary>
     /// The error reply built from an exception, and the case-aware Contains helpers.
     /// </summary>
-    public class ResponseTests
+    public class ResponseTests : IDisposable
     {
+        public void Dispose()
+        {
+            HttpContext.Current = null;
+        }
+
+        [Fact]
+        public void ErrorReplyFromAnApiExceptionKeepsItsStatusAndNamesTheCalledMethod()
+        {
+            TestWorkerRequest.Enter("localhost", "apiurl=transfer/get", null, new[] { "ApiUrl", "from-header" });
+            var reply = new BaseResponse(new DorvelixApiException(DorvelixStatusEnum.InputParameterMissing, "Give it"));
+            Assert.Equal(new object[] { 1002, "InputParameterMissing", "Give it", "transfer/get" }, new object[] { reply.errorcode, reply.responsestatus, reply.errormessage, reply.method });
+
+            TestWorkerRequest.Enter("localhost", "", null, new[] { "ApiUrl", "from-header" });
+            Assert.Equal("from-header", new BaseResponse(new DorvelixApiException(DorvelixStatusEnum.UnknownError, "")).method);
+            HttpContext.Current = null;
+            Assert.Null(new BaseResponse(new DorvelixApiException(DorvelixStatusEnum.UnknownError, "")).method);
+        }
+
+        [Fact]
+        public void ErrorReplyFromAnyOtherExceptionHidesItsTextOnlyOnThePublicSite()
+        {
+            var error = new InvalidOperationException("broken");
+            var reply = new BaseResponse(error);
+            Assert.Equal(new object[] { 1001, "UnknownError", error.ToString() }, new object[] { reply.errorcode, reply.responsestatus, reply.errormessage });
+            TestWorkerRequest.Enter("localhost", "");
+            Assert.Equal(error.ToString(), new BaseResponse(error).errormessage);
+            TestWorkerRequest.Enter("www.dorvelix.com", "");
+            reply = new BaseResponse(error);
+            Assert.Equal(new object[] { 1001, "UnknownError", null }, new object[] { reply.errorcode, reply.responsestatus, reply.errormessage });
+        }
+
         [Fact]
         public void ContainsComparesStringsAndListItemsAsAsked()
         {
