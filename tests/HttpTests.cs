@@ -37,7 +37,8 @@ namespace Tests
 
         /// <summary>
         /// /echo gives back the content type and the (gunzipped) body; /moved and /found send to the
-        /// stand-in's login; /see-other answers 303; /api-error an error reply; anything else fails with 500.
+        /// stand-in's login; /see-other answers 303; /slow after a second; /auth gives back the
+        /// Authorization and Accept-Encoding headers; /api-error an error reply; anything else fails with 500.
         /// </summary>
         private static void Answer(HttpListenerContext context)
         {
@@ -58,6 +59,10 @@ namespace Tests
                 case "/see-other":
                     response.StatusCode = 303;
                     reply = "elsewhere";
+                    break;
+                case "/slow":
+                    Thread.Sleep(1000);
+                    reply = "late";
                     break;
                 case "/auth":
                     reply = request.Headers["Authorization"] + "|" + request.Headers["Accept-Encoding"];
@@ -110,7 +115,7 @@ namespace Tests
             Assert.Equal("Basic dTpw|gzip", TalroHttp.Get(_listener.Url + "auth", username: "u", password: "p", acceptGzip: true));
             Assert.Equal("Basic dTpw|", TalmeHttp.Get(_listener.Url + "auth", username: "u", password: "p"));
             Assert.Equal("|gzip", await TalroHttp.GetAsync(_listener.Url + "auth", acceptGzip: true, cancelToken: CancellationToken.None));
-            Assert.Null(await TalroHttp.GetAsync(_listener.Url + "auth", cancelToken: new CancellationToken(true)));
+            Assert.Null(await TalroHttp.GetAsync(_listener.Url + "slow", cancelToken: new CancellationToken(true)));
         }
 
         [Fact]

@@ -370,7 +370,8 @@ namespace DorvelixServer
         {
             var email = (string)UserOf(call)["email"];
             var all = IsTrue(call.Params["getforallusers"]);
-            var from = double.Parse(call.Params["from"] ?? "0", System.Globalization.CultureInfo.InvariantCulture);
+            // The client may send a fraction of a millisecond; sentdate is kept in whole milliseconds.
+            var from = Math.Floor(double.Parse(call.Params["from"] ?? "0", System.Globalization.CultureInfo.InvariantCulture));
             var transfers = _transfers.Values
                 .Where(t => all || t.to.Contains(email, StringComparer.OrdinalIgnoreCase))
                 .Where(t => t.sentdate >= from);
