@@ -77,16 +77,6 @@ namespace Tests
                     break;
             }
             var bytes = Encoding.UTF8.GetBytes(reply);
-            if (request.Headers["Accept-Encoding"] == "gzip")
-            {
-                using (var packed = new MemoryStream())
-                {
-                    using (var gzip = new GZipStream(packed, CompressionMode.Compress))
-                        gzip.Write(bytes, 0, bytes.Length);
-                    bytes = packed.ToArray();
-                }
-                response.AddHeader("Content-Encoding", "gzip");
-            }
             response.OutputStream.Write(bytes, 0, bytes.Length);
         }
 
@@ -113,6 +103,9 @@ namespace Tests
         public async Task GetsWithBasicAuthGzipAndCancellation()
         {
             Assert.Equal("Basic dTpw|gzip", TalroHttp.Get(_listener.Url + "auth", username: "u", password: "p", acceptGzip: true));
+            // The stand-in packs its reply when asked to.
+            var userGet = PublicCommonConst.GetUrl(PublicCommonConst.DorvelixApiMethod.ApiUserGet, Local) + "?logintoken=" + Login(Anna, AnnaPassword);
+            Assert.Contains(Anna, TalroHttp.Get(userGet, acceptGzip: true));
             Assert.Equal("Basic dTpw|", TalmeHttp.Get(_listener.Url + "auth", username: "u", password: "p"));
             Assert.Equal("|gzip", await TalroHttp.GetAsync(_listener.Url + "auth", acceptGzip: true, cancelToken: CancellationToken.None));
             Assert.Null(await TalroHttp.GetAsync(_listener.Url + "slow", cancelToken: new CancellationToken(true)));

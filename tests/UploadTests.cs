@@ -41,14 +41,14 @@ namespace Tests
             return path;
         }
 
-        private static FMFile Local(string path, string pathInUpload = null)
+        private static FMFile Queued(string path, string pathInUpload = null, string displayName = null)
         {
-            return new FMFile { File = new Pri.LongPath.FileInfo(path), PathInUpload = pathInUpload };
+            return new FMFile { File = new Pri.LongPath.FileInfo(path), PathInUpload = pathInUpload, DisplayName = displayName };
         }
 
         private static Dorvelix.CysaLio NewUpload(string token, string subject)
         {
-            return new Dorvelix.CysaLio(token, "kari@example.com, per@example.com", subject, "Here they are", true, true, 5, environment: ConnectorTests.Local);
+            return new Dorvelix.CysaLio(token, "kari@example.com, per@example.com", subject, "Here they are", true, true, 5, environment: Local);
         }
 
         [Fact]
@@ -57,8 +57,8 @@ namespace Tests
             var report = TempFile(300000);
             var empty = TempFile(0);
             var upload = NewUpload(Login(Anna, AnnaPassword), "Files");
-            upload.AddFileToUploadQueue(Local(report, @"docs\2024"));
-            upload.AddFileToUploadQueue(Local(empty));
+            upload.AddFileToUploadQueue(Queued(report, @"docs\2024"));
+            upload.AddFileToUploadQueue(Queued(empty));
             var progress = new List<long>();
             string transferId = null, transferUrl = null;
             IList<TransferRecipient> recipients = null;
@@ -75,7 +75,7 @@ namespace Tests
             Assert.EndsWith("/" + transferId, transferUrl);
             Assert.Equal(new[] { "kari@example.com", "per@example.com" }, recipients.Select(r => r.email));
             Assert.All(recipients, r => Assert.Contains(transferId, r.downloadlink));
-            var files = Talro.ApiTransferGet.Invoke(transferId, env: ConnectorTests.Local).transfer.files.OrderBy(f => f.filesize).ToList();
+            var files = Talro.ApiTransferGet.Invoke(transferId, env: Local).transfer.files.OrderBy(f => f.filesize).ToList();
             Assert.Equal(new[] { Path.GetFileName(empty), "docs/2024/" + Path.GetFileName(report) }, files.Select(f => f.filename));
             Assert.Equal(File.ReadAllBytes(empty), TalroVel.Communication.Http.DownloadBytes(files[0].downloadurl));
             Assert.Equal(File.ReadAllBytes(report), TalroVel.Communication.Http.DownloadBytes(files[1].downloadurl));
@@ -86,8 +86,8 @@ namespace Tests
         {
             var token = Login(Anna, AnnaPassword);
             var upload = NewUpload(token, "Cancelled upload");
-            upload.AddFileToUploadQueue(Local(TempFile(40 * 1024 * 1024)));
-            upload.AddFileToUploadQueue(Local(TempFile(1000)));
+            upload.AddFileToUploadQueue(Queued(TempFile(40 * 1024 * 1024)));
+            upload.AddFileToUploadQueue(Queued(TempFile(1000)));
             var completed = false;
             upload.UploadProgress += (sent, total, bps) => upload.CancelUpload();
             upload.UploadComplete += (id, url, links) => completed = true;
@@ -97,7 +97,7 @@ namespace Tests
             for (var i = 0; i < 100 && transfer?.status != "Cancelled"; i++)
             {
                 Thread.Sleep(100);
-                transfer = Talme.ApiTransferSentGet.Invoke(token, env: ConnectorTests.Local).transfers.FirstOrDefault(t => t.subject == "Cancelled upload");
+                transfer = Talme.ApiTransferSentGet.Invoke(token, env: Local).transfers.FirstOrDefault(t => t.subject == "Cancelled upload");
             }
             Assert.Equal("Cancelled", transfer?.status);
             Assert.Empty(transfer.files);
@@ -108,7 +108,7 @@ namespace Tests
         public void RefusedLoginTokenEndsInUploadException()
         {
             var upload = NewUpload("not-a-token", "Refused");
-            upload.AddFileToUploadQueue(Local(TempFile(10)));
+            upload.AddFileToUploadQueue(Queued(TempFile(10)));
             Exception error = null;
             var done = new ManualResetEventSlim();
             upload.UploadException += e => { error = e; done.Set(); };
@@ -122,23 +122,19 @@ namespace Tests
         public void UploadsOneFileInParallelChunks()
         {
             var file = TempFile(300000);
-            var init = Talro.ApiTransferInitialize.Invoke(null, "guest@example.com", "kari@example.com", env: ConnectorTests.Local);
-            new CysaLioEngine().UploadFileParallel(Local(file), new Uri(init.transferurl), init.transferid, init.transferkey, 64 * 1024, 3, 4);
+            var init = Talro.ApiTransferInitialize.Invoke(null, "guest@example.com", "kari@example.com", env: Local);
+            new CysaLioEngine().UploadFileParallel(Queued(file), new Uri(init.transferurl), init.transferid, init.transferkey, 64 * 1024, 3, 4);
 
-            var stored = Talro.ApiTransferGet.Invoke(init.transferid, env: ConnectorTests.Local).transfer.files.Single();
+            var stored = Talro.ApiTransferGet.Invoke(init.transferid, env: Local).transfer.files.Single();
             Assert.Equal(File.ReadAllBytes(file), TalroVel.Communication.Http.DownloadBytes(stored.downloadurl));
         }
 
         [Fact]
         public void ChunksThatTheServerRefusesAreSentAgainUpToTheLimit()
         {
-            var init = Talro.ApiTransferInitialize.Invoke(null, "guest@example.com", "kari@example.com", env: ConnectorTests.Local);
-            var error = Assert.Throws<Exception>(() => new CysaLioEngine().UploadFile(Local(TempFile(1000)), new Uri(init.transferurl), init.transferid, "wrong-key", maxRetryAttempts: 2));
+            var init = Talro.ApiTransferInitialize.Invoke(null, "guest@example.com", "kari@example.com", env: Local);
+            var error = Assert.Throws<Exception>(() => new CysaLioEngine().UploadFile(Queued(TempFile(1000)), new Uri(init.transferurl), init.transferid, "wrong-key", maxRetryAttempts: 2));
             Assert.StartsWith("Unable to upload chunk", error.Message);
-        }
-        private static FMFile Queued(string name, string pathInUpload = null, string displayName = null)
-        {
-            return new FMFile { File = new Pri.LongPath.FileInfo(Path.Combine(Path.GetTempPath(), name)), PathInUpload = pathInUpload, DisplayName = displayName };
         }
 
         [Fact]
