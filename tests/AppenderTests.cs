@@ -102,6 +102,7 @@ namespace Tests
             Assert.Equal("pw: ******" + Environment.NewLine + "q: 1", at.HttpRequest.QueryString);
             Assert.Equal("logintoken: ******", at.HttpRequest.Cookies);
             Assert.Contains("Referer: http://localhost/?password=******", at.HttpRequest.Headers);
+            Assert.Equal("http://localhost/?password=******", below.HttpRequest.Referrer);
             Assert.Equal(200, at.HttpResponse.StatusCode);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -94,12 +95,13 @@ namespace Tests
 
         public override string GetKnownRequestHeader(int index)
         {
-            return index == HeaderCookie ? _cookie : base.GetKnownRequestHeader(index);
+            var known = _headers?.FirstOrDefault(h => h[0] == GetKnownRequestHeaderName(index));
+            return index == HeaderCookie ? _cookie : known?[1];
         }
 
         public override string[][] GetUnknownRequestHeaders()
         {
-            return _headers;
+            return _headers.Where(h => GetKnownRequestHeaderIndex(h[0]) < 0).ToArray();
         }
 
         public override string MapPath(string virtualPath)

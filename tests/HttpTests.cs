@@ -107,6 +107,8 @@ namespace Tests
             var userGet = PublicCommonConst.GetUrl(PublicCommonConst.DorvelixApiMethod.ApiUserGet, Local) + "?logintoken=" + Login(Anna, AnnaPassword);
             Assert.Contains(Anna, TalroHttp.Get(userGet, acceptGzip: true));
             Assert.Equal("Basic dTpw|", TalmeHttp.Get(_listener.Url + "auth", username: "u", password: "p"));
+            var init = TalroVel.Connector.ApiTransferInitialize.Invoke(null, "guest@example.com", "kari@example.com", "Blåbær", env: Local);
+            Assert.Contains("Blåbær", TalmeHttp.Get(PublicCommonConst.GetUrl(PublicCommonConst.DorvelixApiMethod.ApiTransferGet, Local) + "?transferid=" + init.transferid));
             Assert.Equal("|gzip", await TalroHttp.GetAsync(_listener.Url + "auth", acceptGzip: true, cancelToken: CancellationToken.None));
             Assert.Null(await TalroHttp.GetAsync(_listener.Url + "slow", cancelToken: new CancellationToken(true)));
         }
@@ -116,9 +118,9 @@ namespace Tests
         {
             Assert.Throws<WebException>(() => TalroHttp.Post(_listener.Url + "fail", Credentials, maxRetryAttempts: 2, waitTimeBetween: 0));
             await Assert.ThrowsAsync<WebException>(() => TalroHttp.GetAsync(_listener.Url + "fail", 2, waitTimeBetween: 0));
-            var talme = Assert.Throws<WebException>(() => TalmeHttp.Get(_listener.Url + "fail?pw=secret", 2, waitTimeBetween: 0));
+            var talme = Assert.Throws<WebException>(() => TalmeHttp.Get(_listener.Url + "pwfail?a=1&pw=secret", 2, waitTimeBetween: 0));
             Assert.Equal(9, _listener.Requests);
-            Assert.Equal("Invoking '" + _listener.Url + "fail?pw=[secret]' failed after 2 attempts.", talme.Message);
+            Assert.Equal("Invoking '" + _listener.Url + "pwfail?a=1&pw=[secret]' failed after 2 attempts.", talme.Message);
         }
 
         [Fact]

@@ -150,12 +150,12 @@ namespace TalmeNix.Communication
 
         /// <summary>
         /// Timeout is given in seconds and multiplied by 1000 for HttpWebRequest. Response text is
-        /// decoded with Encoding.Default unless an encoding is given.
+        /// decoded as UTF-8 unless an encoding is given.
         /// </summary>
         public static string Get(string strUrl, int maxRetryAttempts = 3, int timeoutSecs = 30, int waitTimeBetween = 2000, Encoding encoding = null, bool logRespReq = true, CookieContainer cookieContainer = null, string username = null, string password = null)
         {
             if (encoding == null)
-                encoding = Encoding.Default;
+                encoding = Encoding.UTF8;
 
             // Don't include credentials in logging / errors
             string maskedStrUrl = MaskPassword(strUrl);
@@ -259,7 +259,8 @@ namespace TalmeNix.Communication
         /// <returns></returns>
         private static string MaskPassword(string strUrl)
         {
-            int pwIndex = strUrl.IndexOf("pw");
+            // Looks in the query only, so a host or path holding "pw" is not taken for the parameter.
+            int pwIndex = strUrl.IndexOf("pw=", Math.Max(strUrl.IndexOf('?'), 0));
             if (pwIndex == -1)
             {
                 return strUrl;

@@ -97,14 +97,15 @@ namespace TalroVel.Communication
                     BuildPostRequest(url, json, timeout, encodingStr, credentials, cookieContainer, username, password, userAgent, headers, out wr, out encoding);
 
                     byte[] requestBuffer = encoding.GetBytes(payload.ToString());
+                    // The header has to be set before the request stream opens, because the
+                    // headers are sent then.
+                    if (gzip)
+                        wr.Headers.Add(HttpRequestHeader.ContentEncoding, "gzip");
                     // write request
                     using (var requestStream = wr.GetRequestStream())
                     {
                         if (gzip)
                         {
-                            // The header has to be set before the body is written, because the
-                            // headers are sent once the request stream opens.
-                            wr.Headers.Add(HttpRequestHeader.ContentEncoding, "gzip");
                             // The gzip stream has to be disposed before the request stream so the
                             // gzip trailer is flushed into the body.
                             using (var gzipStream = new System.IO.Compression.GZipStream(requestStream, System.IO.Compression.CompressionMode.Compress))
@@ -194,12 +195,13 @@ namespace TalroVel.Communication
                     BuildPostRequest(url, json, iTimeout, encodingStr, credentials, cookieContainer, username, password, userAgent, headers, out wr, out encoding);
 
                     byte[] requestBuffer = encoding.GetBytes(payload.ToString());
+                    if (gzip)
+                        wr.Headers.Add(HttpRequestHeader.ContentEncoding, "gzip");
                     // write request
                     using (var requestStream = await wr.GetRequestStreamAsync())
                     {
                         if (gzip)
                         {
-                            wr.Headers.Add(HttpRequestHeader.ContentEncoding, "gzip");
                             using (var gzipStream = new System.IO.Compression.GZipStream(requestStream, System.IO.Compression.CompressionMode.Compress))
                             {
                                 await gzipStream.WriteAsync(requestBuffer, 0, requestBuffer.Length);

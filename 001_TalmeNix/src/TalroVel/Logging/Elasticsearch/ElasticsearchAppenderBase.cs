@@ -160,7 +160,7 @@ namespace TalroVel.Logging.Elasticsearch
                     PathInfo = request.PathInfo,
                     Url = Http.MaskPassword(request.Url?.ToString()),
                     RawUrl = Http.MaskPassword(request.RawUrl),
-                    Referrer = request.UrlReferrer?.ToString(),
+                    Referrer = Http.MaskPassword(request.UrlReferrer?.ToString()),
                     CurrentExecutionFilePath = request.CurrentExecutionFilePath,
                     HttpMethod = request.HttpMethod,
                     TotalBytes = request.TotalBytes,
