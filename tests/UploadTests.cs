@@ -127,6 +127,11 @@ namespace Tests
 
             var stored = Talro.ApiTransferGet.Invoke(init.transferid, env: Local).transfer.files.Single();
             Assert.Equal(File.ReadAllBytes(file), TalroVel.Communication.Http.DownloadBytes(stored.downloadurl));
+
+            // A cancelled upload stops without an error.
+            var cancelled = new CysaLioEngine();
+            cancelled.Cancel();
+            cancelled.UploadFileParallel(Queued(file), new Uri(init.transferurl), init.transferid, init.transferkey, 64 * 1024, 3, 4);
         }
 
         [Fact]
@@ -134,6 +139,8 @@ namespace Tests
         {
             var init = Talro.ApiTransferInitialize.Invoke(null, "guest@example.com", "kari@example.com", env: Local);
             var error = Assert.Throws<Exception>(() => new CysaLioEngine().UploadFile(Queued(TempFile(1000)), new Uri(init.transferurl), init.transferid, "wrong-key", maxRetryAttempts: 2));
+            Assert.StartsWith("Unable to upload chunk", error.Message);
+            error = Assert.Throws<Exception>(() => new CysaLioEngine().UploadFile(Queued(TempFile(0)), new Uri(init.transferurl), init.transferid, "wrong-key", maxRetryAttempts: 2));
             Assert.StartsWith("Unable to upload chunk", error.Message);
         }
 

@@ -86,9 +86,16 @@ namespace Dorvelix
 
 
             // A 0-byte file would skip the loop below (0 < 0 is false), so one empty chunk is sent
-            // to create it on the server.
+            // to create it on the server, again after each refusal until the retries run out.
             if (_fileToSend.File.Length == 0)  //Special case for 0-bytes files.
-                UploadChunkSerial();
+            {
+                var failedBefore = -1;
+                while (!cancelled && failedBefore != _failedChunks)
+                {
+                    failedBefore = _failedChunks;
+                    UploadChunkSerial();
+                }
+            }
 
             while (!cancelled && _totalSuccessfullyUploadedBytes < _fileToSend.File.Length)
             {
@@ -143,7 +150,8 @@ namespace Dorvelix
 
                 NotifyFileProgress(null, 0);
             }
-            catch(OperationCanceledException)
+            // Parallel.ForEach hands on the chunks' OperationCanceledException inside an AggregateException.
+            catch (AggregateException e) when (e.InnerExceptions.All(x => x is OperationCanceledException))
             {
                 log.Debug("Parallel upload cancelled for upload " + _uploadId);
             }
@@ -386,22 +394,29 @@ namespace Dorvelix
         private bool ShouldNotify()
         {
             // Before the first notification, the interval counts from the start time.
-            return (_lastNotification ?? _startTime).AddMilliseconds(150) < DateTime.Now;
+            lock (_pendingChunksLock)
+                return (_lastNotification ?? _startTime).AddMilliseconds(150) < DateTime.Now;
         }
 
         private void NotifyFileProgress(FMFileChunk chunk, int chunkBytesUploaded)
         {
-            _lastNotification = DateTime.Now;
+            lock (_pendingChunksLock)
+                _lastNotification = DateTime.Now;
             if (NotifyProgress != null)
             {
-                if (chunk != null)
-                    lock (_pendingChunksLock)
+                long averageBps;
+                // Parallel chunks notify on several threads, so the running average is updated under the lock.
+                lock (_pendingChunksLock)
+                {
+                    if (chunk != null)
                         chunk.uploaded = chunkBytesUploaded;
 
-                CalculateAverageSpeedBps();
+                    CalculateAverageSpeedBps();
+                    averageBps = _averageBps ?? 0;
+                }
                 // Confirmed bytes plus this chunk's bytes. In parallel mode other chunks in flight
                 // are not added here.
-                NotifyProgress.Invoke(_totalSuccessfullyUploadedBytes + chunkBytesUploaded, _fileToSend.File.Length, _averageBps ?? 0);
+                NotifyProgress.Invoke(_totalSuccessfullyUploadedBytes + chunkBytesUploaded, _fileToSend.File.Length, averageBps);
             }
         }
 
