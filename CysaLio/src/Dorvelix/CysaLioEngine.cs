@@ -227,14 +227,14 @@ namespace Dorvelix
                     var timeUsed = DateTime.Now.Subtract(_chunkStartTime);
                     // Sizes the next chunk to take about 30 s at the speed just measured. 5 MiB in
                     // 10 s gives 15 MiB, then capped to _chunksizeMax.
-                    int ms = (int)(_chunksize * (30000d / timeUsed.TotalMilliseconds));
+                    int nextChunkSize = (int)(_chunksize * (30000d / timeUsed.TotalMilliseconds));
                     // An out-of-range conversion, e.g. from a near-zero elapsed time, can come out
                     // non-positive. It is treated as unlimited so the cap decides.
-                    if (ms <= 0)
+                    if (nextChunkSize <= 0)
                     {
-                        ms = int.MaxValue;
+                        nextChunkSize = int.MaxValue;
                     }
-                    _chunksize = Math.Min(_chunksizeMax, ms);
+                    _chunksize = Math.Min(_chunksizeMax, nextChunkSize);
 
                 }
                 else
@@ -290,24 +290,24 @@ namespace Dorvelix
             using (var stream = GetUploadStream())
             using (var writer = new StreamWriter(stream))
             {
-                #region [ Calculate chunksize, add MD5 and number of needed chunks to url. Chunk number in loglines before upload.]
+                #region [ Calculate content length, add MD5 and number of needed chunks to url. Chunk number in loglines before upload.]
 
                 // Must equal the body bytes written below. Counting chars works because the
                 // boundary and URL-encoded name are ASCII and WriteLine ends lines with
                 // Environment.NewLine. Any change to the framing must be mirrored here.
-                long chunkSize = 0;
-                chunkSize += PREFIX.Length;
-                chunkSize += BOUNDARY.Length;
-                chunkSize += Environment.NewLine.Length;
-                chunkSize += ("Content-Disposition: form-data; name=\"fmChunk\"; filename=\"" + _urlEncodedPathAndFilename + "\"").Length;
-                chunkSize += Environment.NewLine.Length;
-                chunkSize += Environment.NewLine.Length;
-                chunkSize += data.Length;
-                chunkSize += Environment.NewLine.Length;
-                chunkSize += PREFIX.Length;
-                chunkSize += BOUNDARY.Length;
-                chunkSize += PREFIX.Length;
-                chunkSize += Environment.NewLine.Length;
+                long contentLength = 0;
+                contentLength += PREFIX.Length;
+                contentLength += BOUNDARY.Length;
+                contentLength += Environment.NewLine.Length;
+                contentLength += ("Content-Disposition: form-data; name=\"fmChunk\"; filename=\"" + _urlEncodedPathAndFilename + "\"").Length;
+                contentLength += Environment.NewLine.Length;
+                contentLength += Environment.NewLine.Length;
+                contentLength += data.Length;
+                contentLength += Environment.NewLine.Length;
+                contentLength += PREFIX.Length;
+                contentLength += BOUNDARY.Length;
+                contentLength += PREFIX.Length;
+                contentLength += Environment.NewLine.Length;
                 var md5 = PublicCommonUtil.MD5(data);
                 // The MD5 of this chunk's data lets the server verify each chunk.
                 var suffix = _uploadUrl.AbsolutePath + "?thefilename=" + _urlEncodedPathAndFilename + "&totalsize=" + _fileToSend.File.Length + "&transferid=" + _uploadId + "&transferkey=" + _uploadKey + "&fileid=" + _fileId.ToString("N") + "&md5=" + HttpUtility.UrlEncode(md5);
@@ -330,7 +330,7 @@ namespace Dorvelix
                 writer.WriteLine("Accept-Charset: ISO-8859-1,utf-8;q=0.7,*;q=0.7");
                 writer.WriteLine("Keep-Alive: 300");
                 writer.WriteLine("Connection: keep-alive");
-                writer.WriteLine(CONTENTLENGTH + chunkSize);
+                writer.WriteLine(CONTENTLENGTH + contentLength);
                 writer.WriteLine("Content-Type: multipart/form-data; boundary=" + BOUNDARY);
                 writer.WriteLine("");
                 writer.Flush();
@@ -338,7 +338,6 @@ namespace Dorvelix
 
                 #region [ Uploading data. ]
 
-                writer.Flush();
                 writer.Write(PREFIX);
                 writer.Write(BOUNDARY);
                 writer.WriteLine("");
@@ -347,7 +346,6 @@ namespace Dorvelix
                 writer.WriteLine("");
                 // The writer buffers, so it must be flushed before raw bytes go to the stream, or
                 // the part headers would land after the data.
-                writer.Flush();
                 writer.Flush();
 
                 var pos = 0;
@@ -375,7 +373,6 @@ namespace Dorvelix
                 writer.Write(BOUNDARY);
                 writer.Write(PREFIX);
                 writer.WriteLine("");
-                writer.Flush();
                 writer.Flush();
 
                 if (ShouldNotify())
