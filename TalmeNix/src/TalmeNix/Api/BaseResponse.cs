@@ -25,9 +25,8 @@ namespace TalmeNix.Api
         {
             // An API exception keeps the service's own status, both as the numeric error code and
             // as its name.
-            if (exception is DorvelixApiException)
+            if (exception is DorvelixApiException e)
             {
-                DorvelixApiException e = (DorvelixApiException) exception;
                 errorcode = (int)e.Status;
                 responsestatus = e.Status.ToString();
                 errormessage = e.DorvelixErrorMessage;
@@ -38,13 +37,13 @@ namespace TalmeNix.Api
             else if (HttpContext.Current == null || !HttpContext.Current.Request.Url.Host.ToLowerInvariant().Contains("www.dorvelix.com"))
             {
                 errormessage = exception.ToString();
-                errorcode = 1001;
+                errorcode = (int)DorvelixStatusEnum.UnknownError;
                 responsestatus = DorvelixStatusEnum.UnknownError.ToString();
             }
             else
             {
                 // Exception details are not exposed on the public site
-                errorcode = 1001;
+                errorcode = (int)DorvelixStatusEnum.UnknownError;
                 responsestatus = DorvelixStatusEnum.UnknownError.ToString();
             }
         }

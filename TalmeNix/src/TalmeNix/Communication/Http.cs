@@ -71,7 +71,7 @@ namespace TalmeNix.Communication
         public static string Post(string url, NameValueCollection form, int iTimeout = 30000, Encoding encoding = null, ICredentials credentials = null, CookieContainer cookieContainer = null, int maxRetryAttempts = 3, int waitTimeBetween = 2000, bool logReqResp = true)
         {
             // Only the masked URL is logged or put into exception text.
-            string parameterizedUrl = MaskPassword(url);
+            string maskedUrl = MaskPassword(url);
             StringBuilder strParam = new StringBuilder();
             if (form != null)
             {
@@ -126,7 +126,7 @@ namespace TalmeNix.Communication
                             string res = reader.ReadToEnd();
                             if (logReqResp)
                             {
-                                log.Info("HTTP POST " + parameterizedUrl + " | Result: " + res);
+                                log.Info("HTTP POST " + maskedUrl + " | Result: " + res);
                             }
                             return res;
                         }
@@ -136,16 +136,16 @@ namespace TalmeNix.Communication
                 {
                     // Throws a DorvelixApiException out of the loop when the body is an API error,
                     // so no further retries happen.
-                    CheckIfDorvelixException(x, parameterizedUrl);
-                    log.Debug("WebException occured when trying to access '" + parameterizedUrl + "'. Will try again " + (maxRetryAttempts - retry) + " times.", x);
+                    CheckIfDorvelixException(x, maskedUrl);
+                    log.Debug("WebException occured when trying to access '" + maskedUrl + "'. Will try again " + (maxRetryAttempts - retry) + " times.", x);
                     lastException = x;
                     Thread.Sleep(waitTimeBetween);
                     continue;
                 }
             }
             // The message counts maxRetryAttempts, although one more attempt was actually made.
-            log.Warn("HTTP POST : '" + parameterizedUrl + "' failed after " + maxRetryAttempts + " attempts.", lastException);
-            throw new WebException("Invoking '" + parameterizedUrl + "' failed after " + maxRetryAttempts + " attempts.", lastException);
+            log.Warn("HTTP POST : '" + maskedUrl + "' failed after " + maxRetryAttempts + " attempts.", lastException);
+            throw new WebException("Invoking '" + maskedUrl + "' failed after " + maxRetryAttempts + " attempts.", lastException);
         }
 
         /// <summary>
@@ -185,12 +185,12 @@ namespace TalmeNix.Communication
                         {
                             using (var tReader = new StreamReader(resStream, encoding))
                             {
-                                string validateResult = tReader.ReadToEnd();
+                                string result = tReader.ReadToEnd();
                                 if (logRespReq)
                                 {
-                                    log.Info("HTTP GET " + maskedStrUrl + " | Result: " + validateResult);
+                                    log.Info("HTTP GET " + maskedStrUrl + " | Result: " + result);
                                 }
-                                return validateResult;
+                                return result;
                             }
                         }
                     }
