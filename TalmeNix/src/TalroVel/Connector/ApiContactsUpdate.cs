@@ -9,8 +9,7 @@ namespace TalroVel.Connector
     public class ApiContactsUpdate
     {
        /// <summary>
-       /// The response is read into a variable but not parsed, so failures are visible only as
-       /// Http.Post exceptions.
+       /// The response is not parsed, so failures are visible only as Http.Post exceptions.
        /// </summary>
        public static void Invoke(string logintoken, string contactid, string email, string displayName, string mobile = null, bool logReqResp = false, DorvelixEnvironment env = DorvelixEnvironment.Production)
        {
@@ -24,7 +23,7 @@ namespace TalroVel.Connector
 				{"email", email},
 				{"mobile", mobile}
 			};
-			var result = Http.Post(
+			Http.Post(
 				url: url,
 				nvc: nvc,
 				logReqResp: logReqResp);

@@ -76,8 +76,7 @@ namespace TalroVel.Connector
             var res = Http.Post(url, additionalParams, timeout: timeout.GetValueOrDefault(30000), logReqResp: logReqResp);
             // The reply body is decoded as JSON into the response type without any status check
             // here.
-            var response = PublicCommonUtil.DeserializeJson<TransferGetResponse>(res);
-            return response;
+            return PublicCommonUtil.DeserializeJson<TransferGetResponse>(res);
         }
     }
 }

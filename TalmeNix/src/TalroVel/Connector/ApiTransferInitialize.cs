@@ -76,8 +76,7 @@ namespace TalroVel.Connector
             var res = Http.Post( url, keyValues, logReqResp: logReqResp );
             
             // The reply is decoded as JSON into the initialize response type.
-            var response = PublicCommonUtil.DeserializeJson<InitializeResponse>( res );
-            return response;
+            return PublicCommonUtil.DeserializeJson<InitializeResponse>( res );
         }
     }
 }

@@ -31,8 +31,7 @@ namespace TalroVel.Connector
             
             var res = Http.Post( url, keyValues, logReqResp: logReqResp );
             // The reply is decoded as JSON into the user response type.
-            var response = PublicCommonUtil.DeserializeJson<UserGetResponse>( res );
-            return response;
+            return PublicCommonUtil.DeserializeJson<UserGetResponse>( res );
         }
     }
 }
